@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Reflection;
 using System.Net.Http;
-using MelvonorMELVOLIXLibrary;
 
 namespace ManagedCSharp
 {
@@ -36,7 +35,7 @@ namespace ManagedCSharp
             int LogMaxLines;
             string LogFileName;
             string LogSeverityLevel;
-            if (MELVOLIXSetup.settings.LogFileName == null)
+            if (settings.LogFileName == null)
             {
                 LogMaxLines = 200;
                 LogFileName = Assembly.GetExecutingAssembly().Location;
@@ -46,9 +45,9 @@ namespace ManagedCSharp
             }
             else
             {
-                LogMaxLines = MELVOLIXSetup.settings.LogMaxLines;
-                LogFileName = MELVOLIXSetup.settings.LogFileName;
-                LogSeverityLevel = MELVOLIXSetup.settings.LogSeverityLevel;
+                LogMaxLines = settings.LogMaxLines;
+                LogFileName = settings.LogFileName;
+                LogSeverityLevel = settings.LogSeverityLevel;
             }
             // Only messages below Debug (Info, Warning, Always, anything unrecognised) become
             // LastLog, and this happens before the severity filter, so a filtered-out message

@@ -3,6 +3,7 @@ using System.Data;
 using System.Diagnostics;
 using System.Windows.Forms;
 using System.IO;
+using ManagedCSharp;
 
 namespace PasswordChangeWarning
 {
