@@ -8,9 +8,8 @@ public class PasswordChangeWarningTests
     public void ShowsLastChangedAndEndDateFromSettingsFile()
     {
         string exe = typeof(Program).Assembly.Location;
-        File.WriteAllText(Path.Combine(Path.GetDirectoryName(exe), "GDS_Rest.xml"),
-            "<MELVOLIX><Parameter><ParameterName>Custom_TorronixPasswordLastChangedDate</ParameterName><ParameterValue>2026-01-20</ParameterValue><ParameterType>String</ParameterType></Parameter>" +
-            "<Parameter><ParameterName>Custom_TorronixPasswordChangeInterval</ParameterName><ParameterValue>30</ParameterValue><ParameterType>String</ParameterType></Parameter></MELVOLIX>");
+        Servers.Write(Path.Combine(Path.GetDirectoryName(exe), "GDS_Rest.xml"),
+            "Custom_TorronixPasswordLastChangedDate", "2026-01-20", "Custom_TorronixPasswordChangeInterval", "30");
         var start = new ProcessStartInfo(exe) { UseShellExecute = false, RedirectStandardOutput = true };
         using (var process = Process.Start(start))
         {
