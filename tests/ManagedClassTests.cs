@@ -1,5 +1,8 @@
 using System;
+using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Threading;
 using ManagedCSharp;
 using Xunit;
 
@@ -74,5 +77,31 @@ public class ManagedClassTests : IClassFixture<Servers>
     {
         Assert.Equal(1, Forward(servers.Settings("ForwardTransaction_BlockOrder", "123456"), "123456.10"));
         Assert.DoesNotContain(transNo, servers.Transactions);
+    }
+
+    [Theory]
+    [InlineData(-85, 1)] // expires in 5 days of its 90
+    [InlineData(-30, 0)]
+    public void IsJobValidStartsTheWarningWindowBesideTheLibraryWhenThePasswordExpiresWithinTenDays(int changedDays, int windows)
+    {
+        string settings = servers.Settings("Custom_TorronixPasswordLastChangedDate", DateTime.Today.AddDays(changedDays).ToString("yyyy-MM-dd"));
+        Assert.Equal(1, ManagedClass.IsJobValid(settings, "123456", "10"));
+        Thread.Sleep(2000);
+        Process[] started = Process.GetProcesses().Where(p => CommandLine(p).Contains(Path.Combine(Servers.Folder, "PasswordChangeWarning.exe"))).ToArray();
+        foreach (Process window in started)
+            window.Kill();
+        Assert.Equal(windows, started.Length);
+    }
+
+    static string CommandLine(Process process)
+    {
+        try
+        {
+            return File.ReadAllText("/proc/" + process.Id + "/cmdline");
+        }
+        catch (IOException)
+        {
+            return "";
+        }
     }
 }

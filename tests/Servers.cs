@@ -50,15 +50,15 @@ public sealed class Servers : IDisposable
     }
 
     /// <summary>
-    /// A settings file for the stand-ins and a log of its own, with a password changed today and the
-    /// given parameter names and values changed.
+    /// A settings file for the stand-ins and a log of its own, with a password changed today that
+    /// expires in 90 days, and the given parameter names and values changed.
     /// </summary>
     public string Settings(params string[] nameValues)
     {
         string path = Path.GetTempFileName();
         File.WriteAllText(path, File.ReadAllText(Path.Combine(Folder, "GDS_Rest.xml")).Replace("127.0.0.1:8085", "127.0.0.1:" + dmsPort));
         Write(path, new[] { "OCPmail_SmtpPort", smtpPort.ToString(), "Log_FileName", path + ".log",
-            "Custom_TorronixPasswordLastChangedDate", DateTime.Today.ToString("yyyy-MM-dd") }.Concat(nameValues).ToArray());
+            "Custom_TorronixPasswordLastChangedDate", DateTime.Today.ToString("yyyy-MM-dd"), "Custom_TorronixPasswordChangeInterval", "90" }.Concat(nameValues).ToArray());
         return path;
     }
 

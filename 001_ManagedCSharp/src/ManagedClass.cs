@@ -221,7 +221,7 @@ namespace ManagedCSharp
                 if (DateTime.Now > dt_Expire_Date.AddDays(-10) && Process.GetProcessesByName("PasswordChangeWarning").Length == 0)
                 {
                     String strExeFilePath = Assembly.GetExecutingAssembly().Location;
-                    strExeFilePath = strExeFilePath.Substring(0, strExeFilePath.LastIndexOf("\\"));
+                    strExeFilePath = System.IO.Path.GetDirectoryName(strExeFilePath);
 
                     String filename = System.IO.Path.Combine(strExeFilePath, "PasswordChangeWarning.exe");
                     MELVOLIXLog.Main("CheckPasswordExpiredDate. Torronix Password expires: " + dt_Expire_Date.ToString(), "Warning");
