@@ -62,9 +62,8 @@ namespace ManagedCSharp
 
             int fileLines = 0;
             int linesToIncrement = 0;
-            // If the name contains no ".log", the temporary name equals the log name and the copy
-            // reads and writes the same file.
-            string tmpLogFileName = LogFileName.Replace(".log", ".tmp");
+            // Beside the log, and never the log's own name.
+            string tmpLogFileName = LogFileName + ".tmp";
             if (File.Exists(LogFileName))
             {
                 string line;
@@ -74,10 +73,9 @@ namespace ManagedCSharp
                     while ((line = sr.ReadLine()) != null)
                     {
                         fileLines++;
-                        // Counts the excess: with 200 allowed and 250 present, 50 oldest lines are
-                        // dropped, leaving 200 before the new line is appended, so the file can
-                        // hold one more than the maximum.
-                        if (fileLines > LogMaxLines)
+                        // Counts the excess: with 200 allowed and 250 present, 51 oldest lines are
+                        // dropped, leaving 199 before the new line is appended.
+                        if (fileLines >= LogMaxLines)
                             linesToIncrement++;
                     }
                     sr.Close();
