@@ -26,7 +26,9 @@ public sealed class Servers : IDisposable
         smtp = Start("aiosmtpd", "-n -l 127.0.0.1:" + smtpPort, smtpPort, true);
     }
 
-    public string Transactions => File.Exists(Path.Combine(Folder, "Transactions.txt")) ? File.ReadAllText(Path.Combine(Folder, "Transactions.txt")) : "";
+    static readonly string TransactionsFile = Path.Combine(Folder, "Transactions.txt");
+
+    public string Transactions => File.Exists(TransactionsFile) ? File.ReadAllText(TransactionsFile) : "";
 
     /// <summary>
     /// The mails that the SMTP server printed, each its headers and its body, decoded from the base64
