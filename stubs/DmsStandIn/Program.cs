@@ -86,10 +86,14 @@ namespace DmsStandIn
         /// </summary>
         static object ValidateJob(string workOrder, string jobNo)
         {
-            string[] open = File.ReadAllLines(openWorkOrdersFile);
-            bool isOpen = jobNo == "NA" ? open.Any(line => line.Split('.')[0] == workOrder) : open.Contains(workOrder + "." + jobNo);
+            bool isOpen = jobNo == "NA" ? OrderIsOpen(workOrder) : File.ReadAllLines(openWorkOrdersFile).Contains(workOrder + "." + jobNo);
             string name = "Work order " + workOrder + (jobNo == "NA" ? "" : " job " + jobNo);
             return isOpen ? new { status = "Open", description = name + " is open" } : new { status = "Unknown", description = name + " is not open" };
+        }
+
+        static bool OrderIsOpen(string workOrder)
+        {
+            return File.ReadAllLines(openWorkOrdersFile).Any(line => line.Split('.')[0] == workOrder);
         }
 
         static object StoreTransaction(string body)
@@ -97,7 +101,7 @@ namespace DmsStandIn
             JObject transaction = JObject.Parse(body);
             string transactionNo = (string)transaction["transactionNo"];
             string workOrder = (string)transaction["workOrder"];
-            if (!File.ReadAllLines(openWorkOrdersFile).Any(line => line.Split('.')[0] == workOrder))
+            if (!OrderIsOpen(workOrder))
                 return new { status = "Rejected", description = "Work order " + workOrder + " is not open" };
 
             bool stored = File.Exists(transactionsFile) && File.ReadAllLines(transactionsFile).Any(line => (string)JObject.Parse(line)["transactionNo"] == transactionNo);
