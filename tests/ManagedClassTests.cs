@@ -56,6 +56,14 @@ public class ManagedClassTests : IClassFixture<Servers>
     }
 
     [Fact]
+    public void ForwardTransactionAddsTheJobNumberToTheOuterObjectOnly()
+    {
+        string settings = servers.Settings("ForwardTransaction_Body", "{\"transactionNo\": \"%@01\", \"workOrder\": \"%@07\", \"product\": {\"code\": \"%@23\"}}");
+        Assert.Equal(1, Forward(settings, "123456.10"));
+        Assert.Contains("{\"transactionNo\":\"" + transNo + "\",\"workOrder\":\"123456\",\"product\":{\"code\":\"4711\"},\"orderjobno\":10}", servers.Transactions);
+    }
+
+    [Fact]
     public void RepeatedTransactionSucceedsWithOneWarningMail()
     {
         string settings = servers.Settings();

@@ -671,7 +671,9 @@ namespace ManagedCSharp
                                 jobno = string.IsNullOrEmpty(jobno) ? "0" : jobno;
                             }
                             text = text.Replace("%@17", jobno);
-                            text = text.Replace("}", ",\"orderjobno\": " + jobno + Environment.NewLine + "}");
+                            int lastBrace = text.LastIndexOf('}');
+                            if (lastBrace >= 0)
+                                text = text.Insert(lastBrace, ",\"orderjobno\": " + jobno + Environment.NewLine);
                         }
 
                         text = text.Replace("%@01", TransNo);       //TransactionNumber
