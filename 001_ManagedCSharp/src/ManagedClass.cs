@@ -509,7 +509,7 @@ namespace ManagedCSharp
                         var node = jsonResponse.GetValue(settings.IsJobValid_ResultStatus);
                         StatusCode = node.ToString();
 
-                        if (settings.IsJobValid_ResultDescription != "" || (settings.IsJobValid_ResultDescription != "" && (settings.IsJobValid_ResultDescription != settings.IsJobValid_ResultStatus)))
+                        if (settings.IsJobValid_ResultDescription != "" && (settings.IsJobValid_ResultDescription != settings.IsJobValid_ResultStatus))
                         {
                             node = jsonResponse.GetValue(settings.IsJobValid_ResultDescription);
                             if (node != null)
@@ -613,7 +613,7 @@ namespace ManagedCSharp
                 if (settings.TokenActivated)
                 {
                     AT = GetAccessToken().GetAwaiter().GetResult();
-                    if (AT == "")
+                    if (string.IsNullOrEmpty(AT))
                         throw new Exception("Could not get AccessToken");
                 }
 
@@ -751,7 +751,7 @@ namespace ManagedCSharp
                         }
                         ResponseStatusCode = node.ToString();
 
-                        if (settings.ForwardTransaction_ResultDescription != "" || (settings.ForwardTransaction_ResultDescription != "" && (settings.ForwardTransaction_ResultDescription != settings.ForwardTransaction_ResultStatus)))
+                        if (settings.ForwardTransaction_ResultDescription != "" && (settings.ForwardTransaction_ResultDescription != settings.ForwardTransaction_ResultStatus))
                         {
                             node = jsonResponse.GetValue(settings.ForwardTransaction_ResultDescription);
                             if (node != null)
@@ -951,7 +951,9 @@ namespace ManagedCSharp
                 oMsg.Body = message;
                 MELVOLIXLog.Main("SendEmail: Body: " + oMsg.Body, "Debug");
 
-                smtp.Send(oMsg);
+                using (smtp)
+                using (oMsg)
+                    smtp.Send(oMsg);
                 MELVOLIXLog.Main("SendEmail: Warning mail was sucessfully sent to " + settings.OCPmail_ToAddress, "Info");
             }
             catch (Exception ex)
