@@ -61,7 +61,7 @@ namespace ManagedCSharp
 
 
             int fileLines = 0;
-            int linesToIncrement = 0;
+            int linesToDrop = 0;
             // Beside the log, and never the log's own name.
             string tmpLogFileName = LogFileName + ".tmp";
             if (File.Exists(LogFileName))
@@ -76,7 +76,7 @@ namespace ManagedCSharp
                         // Counts the excess: with 200 allowed and 250 present, 51 oldest lines are
                         // dropped, leaving 199 before the new line is appended.
                         if (fileLines >= LogMaxLines)
-                            linesToIncrement++;
+                            linesToDrop++;
                     }
                     sr.Close();
                 }
@@ -89,7 +89,7 @@ namespace ManagedCSharp
                         while ((line = sr.ReadLine()) != null)
                         {
                             fileLines++;
-                            if (fileLines > linesToIncrement)
+                            if (fileLines > linesToDrop)
                                 sw.WriteLine(line);
                         }
                     }

@@ -44,40 +44,40 @@ namespace ManagedCSharp
                 dtParameterIn.Columns.Add("SqlDbSize");
                 dtParameterIn.Columns.Add("ValueVariable");
 
-                DataTable dtTempTableIn = new DataTable();
-                dtTempTableIn.Columns.Add("ParamName");
-                dtTempTableIn.Columns.Add("Value");
+                DataTable dtPlaceholders = new DataTable();
+                dtPlaceholders.Columns.Add("ParamName");
+                dtPlaceholders.Columns.Add("Value");
 
                 DataRow row;
                 row = dtParameter.NewRow();
 
                 if (dtsettings.Rows.Count > 0)
                 {
-                    DataRow row2;
-                    String within;
+                    DataRow placeholderRow;
+                    String parameterName;
 
                     String Value = "";
                     foreach (DataRow r in dtsettings.Rows)
                     {
-                        within = r["ParameterName"].ToString();
-                        if (within.StartsWith("Custom_"))
+                        parameterName = r["ParameterName"].ToString();
+                        if (parameterName.StartsWith("Custom_"))
                         {
-                            row2 = dtTempTableIn.NewRow();
-                            row2["ParamName"] = "%@" + within.Replace("Custom_", "");
+                            placeholderRow = dtPlaceholders.NewRow();
+                            placeholderRow["ParamName"] = "%@" + parameterName.Replace("Custom_", "");
                             Value = r["ParameterValue"].ToString();
                             if (r["ParameterType"].ToString() == "Password")
                                 Value = FromAscciReverse(Value);
-                            row2["Value"] = Value;
-                            dtTempTableIn.Rows.Add(row2);
+                            placeholderRow["Value"] = Value;
+                            dtPlaceholders.Rows.Add(placeholderRow);
                         }
                     }
 
-                    foreach (DataRow r in dtTempTableIn.Rows)
+                    foreach (DataRow r in dtPlaceholders.Rows)
                     {
                         foreach (DataRow r2 in dtsettings.Rows)
                         {
-                            within = r2["ParameterName"].ToString();
-                            if (!within.StartsWith("Custom_") && r2["ParameterValue"].ToString().Contains(r["ParamName"].ToString()))
+                            parameterName = r2["ParameterName"].ToString();
+                            if (!parameterName.StartsWith("Custom_") && r2["ParameterValue"].ToString().Contains(r["ParamName"].ToString()))
                             {
                                 r2["ParameterValue"] = r2["ParameterValue"].ToString().Replace(r["ParamName"].ToString(), r["Value"].ToString());
                             }
@@ -86,19 +86,19 @@ namespace ManagedCSharp
 
                     foreach (DataRow r in dtsettings.Rows)
                     {
-                        within = r["ParameterName"].ToString();
-                        if (within == "Log_SeverityLevel")
+                        parameterName = r["ParameterName"].ToString();
+                        if (parameterName == "Log_SeverityLevel")
                             settings.LogSeverityLevel = r["ParameterValue"].ToString();
-                        else if (within == "Log_FileName")
+                        else if (parameterName == "Log_FileName")
                             settings.LogFileName = r["ParameterValue"].ToString();
-                        else if (within == "Log_MaxLines")
+                        else if (parameterName == "Log_MaxLines")
                         {
                             if (IsNumeric(r["ParameterValue"].ToString()))
                                 settings.LogMaxLines = Convert.ToInt32(r["ParameterValue"].ToString());
                             else
                                 settings.LogMaxLines = 200;//Default
                         }
-                        else if (within == "Custom_TorronixPasswordLastChangedDate")
+                        else if (parameterName == "Custom_TorronixPasswordLastChangedDate")
                         {
                             DateTime testDateTime;
                             if (DateTime.TryParse(r["ParameterValue"].ToString(), out testDateTime))
@@ -106,90 +106,90 @@ namespace ManagedCSharp
                             else
                                 settings.PasswordLastChangedDate = DateTime.Now;
                         }
-                        else if (within == "Custom_TorronixPasswordChangeInterval")
+                        else if (parameterName == "Custom_TorronixPasswordChangeInterval")
                             settings.PasswordChangeInterval = GetInt(r["ParameterValue"].ToString());
-                        else if (within == "Token_Activated")
+                        else if (parameterName == "Token_Activated")
                         {
                             if (r["ParameterValue"].ToString() == "1")
                                 settings.TokenActivated = true;
                             else
                                 settings.TokenActivated = false;
                         }
-                        else if (within.Contains("Token_URL"))
+                        else if (parameterName.Contains("Token_URL"))
                             settings.TokenUrl = r["ParameterValue"].ToString();
-                        else if (within == "Token_Method")
+                        else if (parameterName == "Token_Method")
                             settings.TokenMethod = r["ParameterValue"].ToString();
-                        else if (within == "Token_ContentType")
+                        else if (parameterName == "Token_ContentType")
                             settings.Token_ContentType = r["ParameterValue"].ToString();
-                        else if (within == "Token_VariableName")
+                        else if (parameterName == "Token_VariableName")
                             settings.TokenVariableName = r["ParameterValue"].ToString();
-                        else if (within == "Token_Query")
+                        else if (parameterName == "Token_Query")
                             settings.TokenQuery = r["ParameterValue"].ToString();
-                        else if (within.Contains("IsJobValid_RemoveLeadingZeros"))
+                        else if (parameterName.Contains("IsJobValid_RemoveLeadingZeros"))
                             settings.IsJobValid_RemoveLeadingZeros = r["ParameterValue"].ToString();
-                        else if (within.Contains("IsJobValid_URL"))
+                        else if (parameterName.Contains("IsJobValid_URL"))
                             settings.IsJobValid_URL = r["ParameterValue"].ToString();
-                        else if (within.Contains("IsJobValid_Method"))
+                        else if (parameterName.Contains("IsJobValid_Method"))
                             settings.IsJobValid_Method = r["ParameterValue"].ToString();
-                        else if (within.Contains("IsJobValid_ContentType"))
+                        else if (parameterName.Contains("IsJobValid_ContentType"))
                             settings.IsJobValid_ContentType = r["ParameterValue"].ToString();
-                        else if (within.Contains("IsJobValid_Headers"))
+                        else if (parameterName.Contains("IsJobValid_Headers"))
                             settings.IsJobValid_Headers = r["ParameterValue"].ToString();
-                        else if (within.Contains("IsJobValid_Body"))
+                        else if (parameterName.Contains("IsJobValid_Body"))
                             settings.IsJobValid_Body = r["ParameterValue"].ToString();
-                        else if (within.Contains("IsJobValid_ResultStatus"))
+                        else if (parameterName.Contains("IsJobValid_ResultStatus"))
                             settings.IsJobValid_ResultStatus = r["ParameterValue"].ToString();
-                        else if (within == "IsJobValid_ResultDescription")
+                        else if (parameterName == "IsJobValid_ResultDescription")
                             settings.IsJobValid_ResultDescription = r["ParameterValue"].ToString();
-                        else if (within == "IsJobValid_ValidResult")
+                        else if (parameterName == "IsJobValid_ValidResult")
                             settings.IsJobValid_ValidResult = r["ParameterValue"].ToString();
-                        else if (within == "IsJobValid_ResultDescriptionList")
+                        else if (parameterName == "IsJobValid_ResultDescriptionList")
                             settings.IsJobValid_ResultDescriptionList = r["ParameterValue"].ToString();
-                        else if (within == "ForwardTransaction_URL")
+                        else if (parameterName == "ForwardTransaction_URL")
                             settings.ForwardTransaction_URL = r["ParameterValue"].ToString();
-                        else if (within == "ForwardTransaction_Method")
+                        else if (parameterName == "ForwardTransaction_Method")
                             settings.ForwardTransaction_Method = r["ParameterValue"].ToString();
-                        else if (within == "ForwardTransaction_ContentType")
+                        else if (parameterName == "ForwardTransaction_ContentType")
                             settings.ForwardTransaction_ContentType = r["ParameterValue"].ToString();
-                        else if (within == "ForwardTransaction_Headers")
+                        else if (parameterName == "ForwardTransaction_Headers")
                             settings.ForwardTransaction_Headers = r["ParameterValue"].ToString();
-                        else if (within == "ForwardTransaction_Body")
+                        else if (parameterName == "ForwardTransaction_Body")
                             settings.ForwardTransaction_Body = r["ParameterValue"].ToString();
-                        else if (within == "ForwardTransaction_ResultStatus")
+                        else if (parameterName == "ForwardTransaction_ResultStatus")
                             settings.ForwardTransaction_ResultStatus = r["ParameterValue"].ToString();
-                        else if (within == "ForwardTransaction_ResultDescription")
+                        else if (parameterName == "ForwardTransaction_ResultDescription")
                             settings.ForwardTransaction_ResultDescription = r["ParameterValue"].ToString();
-                        else if (within == "ForwardTransaction_SuccessResult")
+                        else if (parameterName == "ForwardTransaction_SuccessResult")
                             settings.ForwardTransaction_SuccessResult = r["ParameterValue"].ToString();
-                        else if (within == "ForwardTransaction_SuccessWithWarning")
+                        else if (parameterName == "ForwardTransaction_SuccessWithWarning")
                             settings.ForwardTransaction_SuccessWithWarning = r["ParameterValue"].ToString();
-                        else if (within == "ForwardTransaction_RetryResult")
+                        else if (parameterName == "ForwardTransaction_RetryResult")
                             settings.ForwardTransaction_RetryResult = r["ParameterValue"].ToString();
-                        else if (within == "ForwardTransaction_ResultDescriptionList")
+                        else if (parameterName == "ForwardTransaction_ResultDescriptionList")
                             settings.ForwardTransaction_ResultDescriptionList = r["ParameterValue"].ToString();
-                        else if (within == "ForwardTransaction_BlockOrder")
+                        else if (parameterName == "ForwardTransaction_BlockOrder")
                             settings.ForwardTransaction_BlockOrder = r["ParameterValue"].ToString();
-                        else if (within == "OCPmail_Activated")
+                        else if (parameterName == "OCPmail_Activated")
                             settings.OCPmail_Activated = r["ParameterValue"].ToString();
-                        else if (within == "OCPmail_SMTPserver")
+                        else if (parameterName == "OCPmail_SMTPserver")
                             settings.OCPmail_SMTPserver = r["ParameterValue"].ToString();
-                        else if (within == "OCPmail_SmtpPort")
+                        else if (parameterName == "OCPmail_SmtpPort")
                             settings.OCPmail_SmtpPort = r["ParameterValue"].ToString();
-                        else if (within == "OCPmail_FromAddress")
+                        else if (parameterName == "OCPmail_FromAddress")
                             settings.OCPmail_FromAddress = r["ParameterValue"].ToString();
-                        else if (within == "OCPmail_ToAddress")
+                        else if (parameterName == "OCPmail_ToAddress")
                             settings.OCPmail_ToAddress = r["ParameterValue"].ToString();
-                        else if (within == "OCPmail_Subject")
+                        else if (parameterName == "OCPmail_Subject")
                             settings.OCPmail_Subject = r["ParameterValue"].ToString();
-                        else if (within == "OCPmail_Message")
+                        else if (parameterName == "OCPmail_Message")
                             settings.OCPmail_Message = r["ParameterValue"].ToString();
-                        else if (within == "OCPmail_EnableSsl")
+                        else if (parameterName == "OCPmail_EnableSsl")
                             settings.OCPmail_EnableSsl = r["ParameterValue"].ToString();
-                        else if (within == "OCPmail_DefaultCredentials")
+                        else if (parameterName == "OCPmail_DefaultCredentials")
                             settings.OCPmail_DefaultCredentials = r["ParameterValue"].ToString();
-                        else if (within == "OCPmail_User")
+                        else if (parameterName == "OCPmail_User")
                             settings.OCPmail_User = r["ParameterValue"].ToString();
-                        else if (within == "OCPmail_Password") 
+                        else if (parameterName == "OCPmail_Password") 
                             settings.OCPmail_Password = r["ParameterValue"].ToString();
                     }
                 }
@@ -684,7 +684,7 @@ namespace ManagedCSharp
                         text = text.Replace("%@06", TankNo);        //TankNumber
                         text = text.Replace("%@07", WO);            //WorkOrderNumber
                         text = text.Replace("%@08", RVolume);       //Volume ---renamed to requested vol
-                        if (checkIfDeimalCultureConvert(RVolume))
+                        if (IsInvariantNumber(RVolume))
                         {
                             if (text.Contains("%@D8"))
                                 text = text.Replace("%@D8", GetDecimalString(RVolume, -1, 10));//Multiply with 10
@@ -702,7 +702,7 @@ namespace ManagedCSharp
                             }
                         }
 
-                        if (checkIfDeimalCultureConvert(Dvolume))
+                        if (IsInvariantNumber(Dvolume))
                         {                            
                             text = text.Replace("%@09", Dvolume);//DefaultVolume
                             if (text.Contains("%@D9"))
@@ -853,8 +853,8 @@ namespace ManagedCSharp
 
         private static Boolean IsNumeric(String s)
         {
-            Int32 withNumString;
-            Boolean convOK = Int32.TryParse(s, out withNumString);
+            Int32 number;
+            Boolean convOK = Int32.TryParse(s, out number);
             return convOK;
         }
 
@@ -988,7 +988,7 @@ namespace ManagedCSharp
             return text;
         }
 
-        private static string GetDecimalString(String decimalIn, Int32 numberOfDecmals, Int32 multiplyWith)
+        private static string GetDecimalString(String decimalIn, Int32 numberOfDecimals, Int32 multiplyWith)
         {
             char delimiter = Convert.ToChar(System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator);
 
@@ -1001,8 +1001,8 @@ namespace ManagedCSharp
             if (multiplyWith != 0)
                 dDecimalIn = dDecimalIn * multiplyWith;
 
-            if (numberOfDecmals > -1)
-                dDecimalIn = Math.Round(dDecimalIn, numberOfDecmals);
+            if (numberOfDecimals > -1)
+                dDecimalIn = Math.Round(dDecimalIn, numberOfDecimals);
 
             String result = dDecimalIn.ToString();
             if (delimiter == ',')
@@ -1010,7 +1010,7 @@ namespace ManagedCSharp
             return result;
         }
 
-        private static Boolean checkIfDeimalCultureConvert(String decToCheck)
+        private static Boolean IsInvariantNumber(String decToCheck)
         {
             var someDec = decToCheck;
             double d;

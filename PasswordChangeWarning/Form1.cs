@@ -38,13 +38,13 @@ namespace PasswordChangeWarning
 
                 // Every Custom_ row becomes a placeholder, so Custom_Pwd is looked up as "%@Pwd"
                 // in other values.
-                DataTable dtist_GdsCustomApprovedToken = new DataTable();
-                dtist_GdsCustomApprovedToken.Columns.Add("ParamName");
-                dtist_GdsCustomApprovedToken.Columns.Add("Value");
+                DataTable dtPlaceholders = new DataTable();
+                dtPlaceholders.Columns.Add("ParamName");
+                dtPlaceholders.Columns.Add("Value");
 
                 if (dtsettings.Rows.Count > 0)
                 {
-                    DataRow drist_BrgHandling;
+                    DataRow placeholderRow;
                     string parameterName = "";
                     string parametervalue = "";
                     foreach (DataRow dr in dtsettings.Rows)
@@ -53,8 +53,8 @@ namespace PasswordChangeWarning
 
                         if (parameterName.StartsWith("Custom_"))
                         {
-                            drist_BrgHandling = dtist_GdsCustomApprovedToken.NewRow();
-                            drist_BrgHandling["ParamName"] = @"%@" + parameterName.Replace("Custom_", "");
+                            placeholderRow = dtPlaceholders.NewRow();
+                            placeholderRow["ParamName"] = @"%@" + parameterName.Replace("Custom_", "");
                             parametervalue = dr["ParameterValue"].ToString();
 
                             // Password values are decoded here, before substitution, so other
@@ -64,8 +64,8 @@ namespace PasswordChangeWarning
                                 parametervalue = FromAscciReverse(parametervalue);
                             }
 
-                            drist_BrgHandling["Value"] = parametervalue;
-                            dtist_GdsCustomApprovedToken.Rows.Add(drist_BrgHandling);
+                            placeholderRow["Value"] = parametervalue;
+                            dtPlaceholders.Rows.Add(placeholderRow);
                         }
                     }
 
@@ -74,7 +74,7 @@ namespace PasswordChangeWarning
                     // Substitution only touches non-Custom_ rows. Placeholders are applied in row
                     // order, so a value inserted by an earlier placeholder can still be replaced
                     // by a later one.
-                    foreach (DataRow customRow in dtist_GdsCustomApprovedToken.Rows)
+                    foreach (DataRow customRow in dtPlaceholders.Rows)
                     {
 
                         foreach (DataRow dr in dtsettings.Rows)
