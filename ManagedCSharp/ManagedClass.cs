@@ -9,7 +9,6 @@ using System.Diagnostics;
 using System.Reflection;
 using System.Net.Mail;
 using System.Net;
-using System.Net.Mime;
 using System.Text;
 using System.Linq;
 using System.Threading.Tasks;
@@ -27,29 +26,11 @@ namespace ManagedCSharp
             {
                 dsXML = new DataSet("MELVOLIX");
                 dsXML.ReadXml(SettingsXmlFileName);
-                dtsettings = new DataTable("Parameter");
                 dtsettings = dsXML.Tables[0];
-
-                DataTable dtParameter = new DataTable();
-                dtParameter.Columns.Add("ParamName");
-                dtParameter.Columns.Add("SqlDbType");
-                dtParameter.Columns.Add("Direction");
-                dtParameter.Columns.Add("SqlDbSize");
-                dtParameter.Columns.Add("ValueVariable");
-
-                DataTable dtParameterIn = new DataTable();
-                dtParameterIn.Columns.Add("ParamName");
-                dtParameterIn.Columns.Add("SqlDbType");
-                dtParameterIn.Columns.Add("Direction");
-                dtParameterIn.Columns.Add("SqlDbSize");
-                dtParameterIn.Columns.Add("ValueVariable");
 
                 DataTable dtPlaceholders = new DataTable();
                 dtPlaceholders.Columns.Add("ParamName");
                 dtPlaceholders.Columns.Add("Value");
-
-                DataRow row;
-                row = dtParameter.NewRow();
 
                 if (dtsettings.Rows.Count > 0)
                 {
@@ -213,17 +194,14 @@ namespace ManagedCSharp
         {
             try
             {
-                String Last_LocalTime = settings.PasswordLastChangedDate.ToString("yyyy-MM-dd");
-                Int32 Int_PasswordChangeInterval = settings.PasswordChangeInterval;
-                DateTime dt_Expire_Date = settings.PasswordLastChangedDate.AddDays(Int_PasswordChangeInterval);
+                DateTime dt_Expire_Date = settings.PasswordLastChangedDate.AddDays(settings.PasswordChangeInterval);
                 MELVOLIXLog.Main("CheckPasswordExpiredDate. Password expires: " + dt_Expire_Date.ToString(), "Debug");
 
                 if (DateTime.Now > dt_Expire_Date.AddDays(-10) && Process.GetProcessesByName("PasswordChangeWarning").Length == 0)
                 {
-                    String strExeFilePath = Assembly.GetExecutingAssembly().Location;
-                    strExeFilePath = System.IO.Path.GetDirectoryName(strExeFilePath);
+                    String libraryFolder = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 
-                    String filename = System.IO.Path.Combine(strExeFilePath, "PasswordChangeWarning.exe");
+                    String filename = System.IO.Path.Combine(libraryFolder, "PasswordChangeWarning.exe");
                     MELVOLIXLog.Main("CheckPasswordExpiredDate. Torronix Password expires: " + dt_Expire_Date.ToString(), "Warning");
                     MELVOLIXLog.Main("CheckPasswordExpiredDate. Trying to start file: " + filename, "Debug");
                     Process.Start(filename);
@@ -244,10 +222,8 @@ namespace ManagedCSharp
                 // Create an HttpRequestMessage with Post method
                 var request = new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Post, url)
                 {
-                    Content = content,
-                    Method = System.Net.Http.HttpMethod.Post
+                    Content = content
                 };
-                request.Method = System.Net.Http.HttpMethod.Post;
 
                 // Send the request
                 var response = await client.SendAsync(request).ConfigureAwait(continueOnCapturedContext: false);
@@ -500,7 +476,7 @@ namespace ManagedCSharp
                         }
                     }
 
-                    using (var streamReader = new StreamReader(((HttpWebResponse)request.GetResponse()).GetResponseStream()))
+                    using (var streamReader = new StreamReader(request.GetResponse().GetResponseStream()))
                     {
                         var responseText = streamReader.ReadToEnd();
                         MELVOLIXLog.Main(string.Format("IsJobValid: Response from API:\n {0}\n", responseText), "Debug");
@@ -738,7 +714,7 @@ namespace ManagedCSharp
                         streamWriter.Flush();
                     }
 
-                    using (var streamReader = new StreamReader(((HttpWebResponse)request.GetResponse()).GetResponseStream()))
+                    using (var streamReader = new StreamReader(request.GetResponse().GetResponseStream()))
                     {
                         var responseText = streamReader.ReadToEnd();
                         MELVOLIXLog.Main(string.Format("ForwardTransaction: Response from API:\n {0}\n", responseText), "Debug");
@@ -854,8 +830,7 @@ namespace ManagedCSharp
         private static Boolean IsNumeric(String s)
         {
             Int32 number;
-            Boolean convOK = Int32.TryParse(s, out number);
-            return convOK;
+            return Int32.TryParse(s, out number);
         }
 
         public static String FromAscciReverse(String hexString)
@@ -867,9 +842,7 @@ namespace ManagedCSharp
 
                 for (int i = 0; i < hexString.Length; i += 2)
                 {
-                    string hs = string.Empty;
-
-                    hs = hexString.Substring(i, 2);
+                    string hs = hexString.Substring(i, 2);
                     uint decval = System.Convert.ToUInt32(hs, 16);
                     char character = System.Convert.ToChar(decval);
                     ascii += character;
@@ -928,7 +901,6 @@ namespace ManagedCSharp
                 smtp.Timeout = 200000;
 
                 MailMessage oMsg = new MailMessage();
-                ContentType htmlCT = new ContentType("text/html");
                 string message = ReplaceMailParams(settings.OCPmail_Message, WO, jobno, UserID, UserName, ReelNo, SphereNo, TankNo, FluidName, FluidPartNo, Dvolume, RVolume, TodayDayNo, YYYY, YY, mm, DD, HH, MM, SS, ResponseStatusCode, ResponseDescription);
 
                 oMsg.BodyEncoding = System.Text.Encoding.Default;
@@ -1012,10 +984,8 @@ namespace ManagedCSharp
 
         private static Boolean IsInvariantNumber(String decToCheck)
         {
-            var someDec = decToCheck;
             double d;
-            bool x = double.TryParse(someDec, System.Globalization.NumberStyles.Any, System.Globalization.NumberFormatInfo.InvariantInfo, out d);
-            return x;
+            return double.TryParse(decToCheck, System.Globalization.NumberStyles.Any, System.Globalization.NumberFormatInfo.InvariantInfo, out d);
         }
     }
 }

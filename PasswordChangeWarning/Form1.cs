@@ -31,7 +31,6 @@ namespace PasswordChangeWarning
             {
                 dsXML = new DataSet("MELVOLIX");
                 dsXML.ReadXml(SettingsXmlFileName);
-                dtsettings = new DataTable("Parameter");
                 // Only the first table read from the file is used. Its rows are edited in memory
                 // below; the file itself is never written.
                 dtsettings = dsXML.Tables[0];
